@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SlideEffect : MonoBehaviour
+{
+    public float Acceleration;
+
+    public SlideEffect()
+    {
+    }
+}
