@@ -149,12 +149,16 @@ public static class GamePad
 
 	private static GamePadState GetState(uint playerIndex, GamePad.Utils.GamePadDeadZone deadZone)
 	{
+		RawState state;
+		bool isConnected = XInputGetState(playerIndex, out state) == Utils.Success;
+		PrevState[playerIndex] = GamePadState.CompareAndCreateState(PrevState[playerIndex], isConnected, state, deadZone);
 		return PrevState[playerIndex];
 	}
 
 
     public static void SetVibration(uint playerIndex, float leftMotor, float rightMotor)
     {
+        XInputSetState(playerIndex, leftMotor, rightMotor);
     }
 
 	#region Enable
@@ -163,6 +167,7 @@ public static class GamePad
 	{
 		set
 		{
+			XInput.Driver.XInputEnable(value);
 		}
 	}
 
@@ -191,10 +196,37 @@ public static class GamePad
 
 	#endregion
 
+	// The driver is the XInput stand-in (stubs/XInput).
+	private static uint XInputGetState(uint playerIndex, out RawState state)
+	{
+		XInput.XInputState native;
+		uint result = XInput.Driver.XInputGetState(playerIndex, out native);
+		state.dwPacketNumber = native.dwPacketNumber;
+		state.stateData.wButtons = native.Gamepad.wButtons;
+		state.stateData.bLeftTrigger = native.Gamepad.bLeftTrigger;
+		state.stateData.bRightTrigger = native.Gamepad.bRightTrigger;
+		state.stateData.sThumbLX = native.Gamepad.sThumbLX;
+		state.stateData.sThumbLY = native.Gamepad.sThumbLY;
+		state.stateData.sThumbRX = native.Gamepad.sThumbRX;
+		state.stateData.sThumbRY = native.Gamepad.sThumbRY;
+		return result;
+	}
+
+	private static void XInputSetState(uint playerIndex, float leftMotor, float rightMotor)
+	{
+		var vibration = new XInput.XInputVibration {
+			wLeftMotorSpeed = (ushort)(Mathf.Clamp01(leftMotor) * ushort.MaxValue),
+			wRightMotorSpeed = (ushort)(Mathf.Clamp01(rightMotor) * ushort.MaxValue)
+		};
+		XInput.Driver.XInputSetState(playerIndex, ref vibration);
+	}
+
 	#endregion
 
 	internal static class Utils
 	{
+		public const uint Success = XInput.Driver.ErrorSuccess;
+
 		#region Const Dead Zone Values
 
 		private const int LeftStickDeadZone = 7849;
@@ -235,7 +267,7 @@ public static class GamePad
 
                 realDist = (realDist > 0) ? realDist / dist : 0;
 
-                return new Vector2(Mathf.Clamp (valueX * realDist, 0.0f, 1.0f), Mathf.Clamp(valueY * realDist, 0.0f, 1.0f));
+                return new Vector2(Mathf.Clamp (valueX * realDist, -1.0f, 1.0f), Mathf.Clamp(valueY * realDist, -1.0f, 1.0f));
             }
             else if (deadZoneMode == GamePadDeadZone.IndependentAxes)
             {
@@ -265,7 +297,7 @@ public static class GamePad
 
             value /= maxValue - deadZoneSize;
 
-            return Mathf.Clamp(value, 0.0f, 1.0f);
+            return Mathf.Clamp(value, -1.0f, 1.0f);
         }
 
 		#endregion
