@@ -30,6 +30,33 @@ public abstract class Play
         return go;
     }
 
+    /// <summary>A GameController with its InputManager, camera and render textures, as a scene holds it.</summary>
+    protected static GameController Controller(bool active = true)
+    {
+        var go = Make("GameController", typeof(InputManager), typeof(GameController));
+        go.tag = "GameController";
+        var controller = go.GetComponent<GameController>();
+        controller.MainCamera = new GameObject("Camera", typeof(Camera)).GetComponent<Camera>();
+        controller.ColorTexture = new RenderTexture(1, 1, 0);
+        controller.LightTexture = new RenderTexture(1, 1, 0);
+        go.SetActive(active);
+        return controller;
+    }
+
+    protected static void Pad(GamePadButtons buttons, short leftX = 0)
+    {
+        XInput.Driver.Report(0, new XInput.XInputGamepad { wButtons = (ushort)buttons, sThumbLX = leftX });
+    }
+
+    /// <summary>The pad presses the buttons for one frame, then lets go for one.</summary>
+    protected static void Press(GamePadButtons buttons)
+    {
+        Pad(buttons);
+        Frames(1);
+        Pad(GamePadButtons.None);
+        Frames(1);
+    }
+
     protected static void Frames(int count, float deltaTime = 0.02f)
     {
         for (int i = 0; i < count; i++) Host.Frame(deltaTime);
