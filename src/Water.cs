@@ -59,6 +59,7 @@ public class Water : MonoBehaviour {
 
 	public void SpawnWater () {
 		MakeSprings();
+		MakeCollider();
 		MakeMesh();
 	}
 
@@ -151,6 +152,7 @@ public class Water : MonoBehaviour {
 		
 		mesh.vertices = vertices;
 		mesh.uv = uvs;
+		mesh.colors32 = colors;
 
 		mesh.triangles = triangles;
 		GetComponent<MeshFilter>().mesh = mesh;
