@@ -57,7 +57,7 @@ namespace UnityEditor
                 var v = value;
                 if (v == null || v is string || v.GetType().IsPrimitive) return new string[0];
                 return v.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized)
+                    .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)))
                     .Select(f => f.Name).ToArray();
             }
         }
