@@ -14,11 +14,7 @@ namespace UnityEngine
         public void Play(string stateName) { playing = stateName; }
     }
 
-    public struct AnimatorStateInfo
-    {
-        public int fullPathHash;
-        public float normalizedTime;
-    }
+    public struct AnimatorStateInfo { }
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {

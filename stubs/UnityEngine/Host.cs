@@ -291,7 +291,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log }
 
     public static class Application
     {
@@ -337,7 +337,7 @@ namespace UnityEngine
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
     }
 
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public static class Input
     {
@@ -347,7 +347,7 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return Host.keysDown.Contains(key); }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None }
 
     public static class Cursor
     {

@@ -13,8 +13,6 @@ namespace UnityEngine
         public bool isTrigger;
         public Vector2 offset;
 
-        public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
-
         /// <summary>The outline in local space, one closed path each.</summary>
         internal virtual IEnumerable<Vector2[]> Paths() { yield break; }
 
@@ -67,7 +65,6 @@ namespace UnityEngine
 
         public Vector2[] GetPath(int index) { return paths[index].ToArray(); }
         public void SetPath(int index, Vector2[] points) { paths[index] = points.ToArray(); }
-        public Vector2[] points { get { return GetPath(0); } set { SetPath(0, value); } }
 
         internal override IEnumerable<Vector2[]> Paths() { return paths; }
     }
@@ -78,13 +75,11 @@ namespace UnityEngine
         public float gravityScale = 1;
         public float drag;
         public float angularDrag = 0.05f;
-        public float angularVelocity;
         public Vector2 velocity;
     }
 
     public class Rigidbody : Component
     {
-        public float mass = 1;
         public Vector3 angularVelocity;
 
         /// <summary>Not simulated: the torque is added to the angular velocity at once.</summary>
@@ -93,7 +88,6 @@ namespace UnityEngine
 
     public class Collision2D
     {
-        public Collider2D collider;
         public Rigidbody2D rigidbody;
         public Vector2 relativeVelocity;
     }

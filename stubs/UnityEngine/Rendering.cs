@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public enum MeshTopology { Triangles }
 
     public sealed class Mesh : Object
     {
@@ -76,9 +76,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         readonly Dictionary<string, Color> colours = new Dictionary<string, Color>();
-
-        public Material() { }
-        public Material(Material source) { color = source.color; }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
