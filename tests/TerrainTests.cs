@@ -12,7 +12,7 @@ public class TerrainTests : Play
 
     static PolygonTerrain Terrain(params Vector2[] points)
     {
-        var go = Make("Ground", typeof(PolygonTerrain));
+        var go = Make("Ground", typeof(PolygonTerrain), typeof(PolygonCollider2D));
         var terrain = go.GetComponent<PolygonTerrain>();
         foreach (var p in points) terrain.Polygon.AppendVertex(p);
         go.SetActive(true);
@@ -62,5 +62,62 @@ public class TerrainTests : Play
 
         Assert.Null(terrain.GetComponent<MeshFilter>().sharedMesh);
         Assert.Equal(new[] { "Warning: The triangulator failed to generate a mesh: Improperly formed polygon" }, Logged);
+    }
+
+    [Fact]
+    public void EditsRebuildTheMeshAndReachTheCollider()
+    {
+        var terrain = Terrain(new Vector2(-1, -1), new Vector2(-1, 1), new Vector2(1, 1), new Vector2(1, -1));
+        terrain.AutoExportToCollider = true;
+        Frames(1);
+        var first = terrain.GetComponent<MeshFilter>().sharedMesh;
+        Frames(1);
+        Assert.Same(first, terrain.GetComponent<MeshFilter>().sharedMesh);
+
+        terrain.Polygon.InsertVertex(2, new Vector2(0, 2));
+        terrain.Polygon.SetVertexPosition(0, new Vector2(-2, -1));
+        terrain.Polygon.AppendVertex(new Vector2(0, -2));
+        terrain.Polygon.RemoveVertex(5);
+        Frames(1);
+        Assert.True(first == null);
+        var path = terrain.GetComponent<PolygonCollider2D>().GetPath(0);
+        Assert.Equal(new[] { new Vector2(-2, -1), new Vector2(-1, 1), new Vector2(0, 2), new Vector2(1, 1), new Vector2(1, -1) }, path);
+
+        terrain.Displacements = new[] { new PolygonTerrain.Displacement(0, -0.25f, 0), new PolygonTerrain.Displacement(0.1f, -0.1f, 0) };
+        terrain.Polygon.Vertices[1].DisplacementOffsets = new[] { 0.5f };
+        Frames(1);
+        Assert.Equal(3, terrain.GetComponent<MeshFilter>().sharedMesh.subMeshCount);
+        Assert.Equal(new[] { 0.5f, 1f }, terrain.Polygon.Vertices[1].DisplacementOffsets);
+        terrain.Polygon.ResetOffsets(2);
+        Assert.Equal(new[] { 1f, 1f }, terrain.Polygon.Vertices[1].DisplacementOffsets);
+
+        terrain.Polygon.MoveToCentroid();
+        Assert.True(new Vector2(-1.8f, -1.4f) == terrain.Polygon.Vertices[0].Position);
+
+        var copy = Terrain();
+        copy.CopyFrom(terrain, true);
+        copy.Polygon.SetVertexPosition(0, Vector2.zero);
+        Assert.Equal(5, copy.Polygon.VertexCount);
+        Assert.True(terrain.Polygon.Vertices[0].Position != Vector2.zero);
+        Assert.Equal(0.1f, copy.Displacements[1].S);
+
+        copy.Polygon.ImportFromCollider(terrain.GetComponent<PolygonCollider2D>());
+        Assert.Equal(path, copy.Polygon.Vertices.Select(v => v.Position));
+        copy.Polygon.ExportToCollider(copy.GetComponent<PolygonCollider2D>());
+        Assert.Equal(path, copy.GetComponent<PolygonCollider2D>().GetPath(0));
+    }
+
+    [Fact]
+    public void InTheEditorAMissingPolygonBecomesTheDefaultTriangle()
+    {
+        var terrain = Terrain();
+        Frames(1);
+        Assert.Equal(3, terrain.Polygon.VertexCount);
+        Application.isEditor = true;
+        Application.isPlaying = false;
+        terrain.Polygon = null;
+        Frames(1);
+        Assert.Equal(new[] { new Vector2(0, 1), new Vector2(1, -1), new Vector2(-1, -1) }, terrain.Polygon.Vertices.Select(v => v.Position));
+        Assert.Equal(1, terrain.GetComponent<MeshFilter>().sharedMesh.GetIndices(0).Length / 3);
     }
 }
