@@ -150,7 +150,7 @@ public static class GamePad
 	private static GamePadState GetState(uint playerIndex, GamePad.Utils.GamePadDeadZone deadZone)
 	{
 		RawState state;
-		bool isConnected = XInputGetState(playerIndex, out state) == Utils.Success;
+		bool isConnected = XInputGetState(playerIndex, out state) == ErrorSuccess;
 		PrevState[playerIndex] = GamePadState.CompareAndCreateState(PrevState[playerIndex], isConnected, state, deadZone);
 		return PrevState[playerIndex];
 	}
@@ -197,6 +197,8 @@ public static class GamePad
 	#endregion
 
 	// The driver is the XInput stand-in (stubs/XInput).
+	private const uint ErrorSuccess = XInput.Driver.ErrorSuccess;
+
 	private static uint XInputGetState(uint playerIndex, out RawState state)
 	{
 		XInput.XInputState native;
@@ -225,8 +227,6 @@ public static class GamePad
 
 	internal static class Utils
 	{
-		public const uint Success = XInput.Driver.ErrorSuccess;
-
 		#region Const Dead Zone Values
 
 		private const int LeftStickDeadZone = 7849;
