@@ -128,21 +128,31 @@ namespace UnityEngine
         /// <summary>Calls the named method if the component has one; a parameter gets arg.</summary>
         internal static object Call(Component c, string methodName, object arg = null)
         {
-            for (var type = c.GetType(); type != typeof(Component); type = type.BaseType)
+            var method = Message(c.GetType(), methodName);
+            if (method == null) return null;
+            try
             {
-                var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length <= 1);
-                if (method == null) continue;
-                try
-                {
-                    return method.Invoke(c, method.GetParameters().Length == 0 ? null : new[] { arg });
-                }
-                catch (TargetInvocationException e)
-                {
-                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                }
+                return method.Invoke(c, method.GetParameters().Length == 0 ? null : new[] { arg });
             }
-            return null;
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                return null;
+            }
+        }
+
+        static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+
+        /// <summary>The nearest method of that name taking at most one parameter, looked up once per type.</summary>
+        static MethodInfo Message(Type componentType, string methodName)
+        {
+            var key = new KeyValuePair<Type, string>(componentType, methodName);
+            MethodInfo method;
+            if (messages.TryGetValue(key, out method)) return method;
+            for (var type = componentType; type != typeof(Component) && method == null; type = type.BaseType)
+                method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length <= 1);
+            return messages[key] = method;
         }
 
         internal static void Wake(Component c)
@@ -230,13 +240,12 @@ namespace UnityEngine
             var clone = CloneTree(original, null, map);
             clone.name = original.name + "(Clone)";
             foreach (var c in map.Values.OfType<Component>())
-                for (var type = c.GetType(); type != typeof(Component); type = type.BaseType)
-                    foreach (var f in Fields(type))
-                    {
-                        var value = f.GetValue(c) as Object;
-                        Object mapped;
-                        if (value != null && map.TryGetValue(value, out mapped)) f.SetValue(c, mapped);
-                    }
+                foreach (var f in Fields(c.GetType()))
+                {
+                    var value = f.GetValue(c) as Object;
+                    Object mapped;
+                    if (value != null && map.TryGetValue(value, out mapped)) f.SetValue(c, mapped);
+                }
             clone.active = false;
             clone.SetActive(original.activeSelf);
             return clone;
@@ -255,8 +264,7 @@ namespace UnityEngine
             foreach (var c in original.components.Where(c => !(c is Transform) && !c.destroyed))
             {
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
-                for (var type = c.GetType(); type != typeof(Component); type = type.BaseType)
-                    foreach (var f in Fields(type)) f.SetValue(copy, f.GetValue(c));
+                foreach (var f in Fields(c.GetType())) f.SetValue(copy, f.GetValue(c));
                 copy.go = go;
                 go.components.Add(copy);
                 map[c] = copy;
@@ -265,9 +273,12 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>The instance fields of a component type and its bases, below Component.</summary>
         static IEnumerable<FieldInfo> Fields(Type type)
         {
-            return type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            for (; type != typeof(Component); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    yield return f;
         }
     }
 
