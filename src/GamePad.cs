@@ -25,6 +25,7 @@ public struct GamePadState
     private readonly GamePadButtons buttonsPressed;
     private readonly GamePadButtons buttonsReleased;
     private readonly GamePadAxes axes;
+    private readonly int frame;
 
 	internal GamePadState(GamePadState oldState, bool isConnected, GamePad.RawState rawState, GamePad.Utils.GamePadDeadZone deadZone)
 	{
@@ -41,6 +42,7 @@ public struct GamePadState
             rawState.stateData.sThumbRY = 0;
         }
         packetNumber = rawState.dwPacketNumber;
+        frame = Time.frameCount;
 
         // Buttons
         this.buttons = (GamePadButtons)rawState.stateData.wButtons;
@@ -103,7 +105,7 @@ public struct GamePadState
 
     static internal GamePadState CompareAndCreateState(GamePadState oldState, bool isConnected, GamePad.RawState rawState, GamePad.Utils.GamePadDeadZone deadZone)
     {
-        if (isConnected == oldState.isConnected && rawState.dwPacketNumber == oldState.packetNumber)
+        if (isConnected == oldState.isConnected && rawState.dwPacketNumber == oldState.packetNumber && Time.frameCount == oldState.frame)
             return oldState;
 
         return new GamePadState(oldState, isConnected, rawState, deadZone);

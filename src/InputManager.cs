@@ -147,7 +147,8 @@ public class InputManager : MonoBehaviour
 	/// Assigns new values against gamepad axes, as well as button 'pressed', 'down', and 'release' when applicable.
 	/// </summary>
 	void Update() {
-        // Clear the previously down, pressed and released buttons sets.
+        // Clear the previous axis values, and the previously down, pressed and released buttons sets.
+		this.axisValues.Clear();
 		this.downButtons.Clear();
 		this.pressedButtons.Clear();
 		this.releasedButtons.Clear();
@@ -157,17 +158,20 @@ public class InputManager : MonoBehaviour
 		for (uint gpId = 0; gpId < GamePad.NumGamePads; ++gpId) 
         {
 			GamePadState gpState = GamePad.GetState(gpId);
+			string padPrefix = "GamePad" + gpId + ".";
 			
 			// If the gamepad is connected, check for buttons that were down, pressed or released.
 			if (gpState.IsConnected) 
             {
 				foreach (KeyValuePair<string, GamePadButtons> buttonMapping in this.xinputButtonMappings)
                 {
+					if (!buttonMapping.Key.StartsWith(padPrefix)) continue;
 					this.UpdateButton(gpState.Buttons, gpState.ButtonsPressed, gpState.ButtonsReleased, buttonMapping.Value, buttonMapping.Key);
                 }
 
 				foreach (KeyValuePair<string, System.Func<GamePadAxes, float>> axisBinding in this.xinputAxisBindings) 
                 {
+					if (!axisBinding.Key.StartsWith(padPrefix)) continue;
                 	// Get the input axis value and assign it to the axisValues struct.
 					float axisValue = axisBinding.Value(gpState.Axes);
 					axisValues[axisBinding.Key] = axisValue;

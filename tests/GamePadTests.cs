@@ -23,6 +23,41 @@ public class GamePadTests : Play
     }
 
     [Fact]
+    public void AStartHeldOverSeveralFramesPausesOnce()
+    {
+        Controller();
+        Frames(1);
+
+        Pad(GamePadButtons.Start);
+        Frames(5);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(InputManager.Instance.WasButtonPressed("GamePad0.Start"));
+        Assert.True(InputManager.Instance.IsButtonDown("GamePad0.Start"));
+        Pad(GamePadButtons.None);
+        Frames(5);
+        Assert.Equal(0f, Time.timeScale);
+    }
+
+    [Fact]
+    public void EachPadsNamesReadThatPadOnly()
+    {
+        Controller();
+        XInput.Driver.PlugIn(1);
+        Pad(GamePadButtons.None, 20000);
+        XInput.Driver.Report(1, new XInput.XInputGamepad { wButtons = (ushort)GamePadButtons.Start });
+        Frames(1);
+
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(InputManager.Instance.WasButtonPressed("GamePad1.Start"));
+        Assert.Equal(0.4876f, InputManager.Instance.GetScalarAxis("GamePad0.LStick.X"), 4);
+        Assert.Equal(0f, InputManager.Instance.GetScalarAxis("GamePad1.LStick.X"));
+
+        XInput.Driver.Unplug(0);
+        Frames(1);
+        Assert.Equal(0f, InputManager.Instance.GetScalarAxis("GamePad0.LStick.X"));
+    }
+
+    [Fact]
     public void SticksReadNegativeAndNothingInsideTheDeadZone()
     {
         Controller();

@@ -47,6 +47,7 @@ namespace UnityEngine
         /// <summary>Steps one frame of deltaTime seconds (before timeScale).</summary>
         public static void Frame(float deltaTime = 0.02f)
         {
+            Time.frameCount++;
             Time.unscaledDeltaTime = deltaTime;
             Time.unscaledTime += deltaTime;
             Time.time += Time.deltaTime;
@@ -290,6 +291,8 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float time { get; internal set; }
         public static float timeSinceLevelLoad { get; internal set; }
+        /// <summary>Frames stepped since the process began; as in Unity, it never goes back.</summary>
+        public static int frameCount { get; internal set; }
 
         /// <summary>The frame's time scaled by timeScale; the physics step inside FixedUpdate.</summary>
         public static float deltaTime { get { return Host.inFixedUpdate ? fixedDeltaTime : unscaledDeltaTime * timeScale; } }
