@@ -636,6 +636,7 @@ public partial class PolygonTerrain : MonoBehaviour
                 currentIndex = (currentIndex + 1) % signs.Length;
                 iterations++;
             }
+            if (iterations >= signs.Length) break;
 
             //
             // We now have a starting point, we will add each index along until we reach the end of the strip

@@ -237,7 +237,7 @@ public class Water : MonoBehaviour {
 		GameObject go;
 		if(orientParticles) {
 			// Points the splash toward a spot 8 above the rest height over the middle column.
-			Quaternion splashrotation = Quaternion.LookRotation(new Vector3(xpositions[Mathf.FloorToInt(xpositions.Length/2)],baseheight+8,5) - splashpos);
+			Quaternion splashrotation = Quaternion.LookRotation(transform.TransformPoint(new Vector3(xpositions[Mathf.FloorToInt(xpositions.Length/2)],baseheight+8,5)) - splashpos);
 			go = Instantiate(splash, splashpos, splashrotation) as GameObject;
 		} else {
 			go = Instantiate(splash, splashpos, Quaternion.identity) as GameObject;

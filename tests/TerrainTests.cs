@@ -44,6 +44,21 @@ public class TerrainTests : Play
     }
 
     [Fact]
+    public void EachUpFacingRunGetsItsStripOnce()
+    {
+        // Steps with three separate up-facing runs: four top edges, two strip triangles each.
+        var terrain = Terrain(new Vector2(0.5f, 0), new Vector2(0, 3), new Vector2(2, 3), new Vector2(2, 4.5f),
+            new Vector2(4, 4.5f), new Vector2(4, 2), new Vector2(5.5f, 2), new Vector2(6.5f, 3.5f), new Vector2(6.5f, 0));
+        Frames(1);
+
+        var mesh = terrain.GetComponent<MeshFilter>().sharedMesh;
+        var strip = mesh.GetIndices(1).Select(i => mesh.vertices[i]).ToArray();
+        var triangles = Enumerable.Range(0, strip.Length / 3).Select(t => string.Join(" ", strip.Skip(t * 3).Take(3))).ToList();
+        Assert.Equal(8, triangles.Count);
+        Assert.Equal(8, triangles.Distinct().Count());
+    }
+
+    [Fact]
     public void TriangulatesAConcavePolygonInEitherWinding()
     {
         foreach (var points in new[] { Notched, Notched.Reverse().ToArray() })

@@ -68,6 +68,24 @@ public class WaterTests : Play
     }
 
     [Fact]
+    public void AnOrientedSplashAwayFromTheOriginFacesThePointOverTheMiddle()
+    {
+        var go = Make("Far", typeof(MeshFilter), typeof(PolygonCollider2D), typeof(Water));
+        var far = go.GetComponent<Water>();
+        far.size = new Vector2(4, 1);
+        far.splash = water.splash;
+        far.orientParticles = true;
+        go.transform.position = new Vector3(40, -6, 0);
+        go.SetActive(true);
+        Frames(1);
+
+        far.SplashWithParticles(1, -0.5f);
+        var clone = Object.FindObjectsOfType<ParticleSystem>().Single(p => p.gameObject != water.splash).transform;
+        var aim = (go.transform.TransformPoint(new Vector3(0, 8.5f, 5)) - clone.position).normalized;
+        Assert.Equal(1f, Vector3.Dot(clone.rotation * Vector3.forward, aim), 4);
+    }
+
+    [Fact]
     public void IgnoredLayersAndSplashesOutsideLeaveTheWaterStill()
     {
         water.ignoreLayers = 1 << 4;
