@@ -79,6 +79,7 @@ public class PieceTests : Play
         var sprite = new GameObject("Glow", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
         sprite.transform.SetParent(piece.transform);
         Frames(1);
+        material = secret.GetComponent<Renderer>().sharedMaterials[0];
         Assert.Equal(1f, material.color.a);
         Assert.Equal(0f, sprite.color.a);
 
@@ -104,6 +105,29 @@ public class PieceTests : Play
     }
 
     [Fact]
+    public void SecretsWhoseWallsShareAMaterialFadeApart()
+    {
+        var shared = new Material();
+        var walls = new List<Renderer>();
+        foreach (var name in new[] { "Ledge", "Alcove" })
+        {
+            var secret = Make(name, typeof(MeshRenderer), typeof(RevealSecret)).GetComponent<RevealSecret>();
+            secret.GetComponent<Renderer>().sharedMaterials = new[] { shared };
+            secret.detectLayers = 1 << 0;
+            secret.minAlpha = 0.2f;
+            secret.gameObject.SetActive(true);
+            walls.Add(secret.GetComponent<Renderer>());
+        }
+        Frames(1);
+
+        walls[0].SendMessage("OnTriggerEnter2D", Player());
+        Frames(50);
+        Assert.Equal(0.2f, walls[0].material.color.a, 3);
+        Assert.Equal(1f, walls[1].material.color.a);
+        Assert.Equal(1f, shared.color.a);
+    }
+
+    [Fact]
     public void TheLevelEndClosesOnThePlayerAndFinishesTheLevel()
     {
         var doorMaterial = new Material();
@@ -115,6 +139,7 @@ public class PieceTests : Play
         end.detectLayers = 1 << 0;
         end.gameObject.SetActive(true);
         Frames(60);
+        doorMaterial = door.GetComponent<Renderer>().sharedMaterials[0];
         Assert.Equal(0f, doorMaterial.color.a);
 
         var player = Player();

@@ -61,8 +61,20 @@ namespace UnityEngine
         public Material[] sharedMaterials = new Material[0];
         public int sortingOrder;
 
-        public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
-        public Material material { get { return sharedMaterials.FirstOrDefault(); } set { sharedMaterials = new[] { value }; } }
+        bool ownMaterials;
+
+        /// <summary>As in Unity, the first read gives this renderer its own copies, which it uses from then on.</summary>
+        public Material[] materials
+        {
+            get
+            {
+                if (!ownMaterials) sharedMaterials = sharedMaterials.Select(m => m == null ? null : new Material(m)).ToArray();
+                ownMaterials = true;
+                return sharedMaterials;
+            }
+            set { sharedMaterials = value; }
+        }
+        public Material material { get { return materials.FirstOrDefault(); } set { sharedMaterials = new[] { value }; } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -76,6 +88,14 @@ namespace UnityEngine
     {
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         readonly Dictionary<string, Color> colours = new Dictionary<string, Color>();
+
+        public Material() { }
+
+        public Material(Material source)
+        {
+            textures = new Dictionary<string, Texture>(source.textures);
+            colours = new Dictionary<string, Color>(source.colours);
+        }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
