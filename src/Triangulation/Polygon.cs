@@ -15,6 +15,8 @@ namespace Triangulation
 
         public List<Vector2> PtList { get; private set; }
 
+        private readonly float winding;
+
         public Polygon(IEnumerable<Vector2> points)
         {
             PtListOpen = new List<Vector2>(points);
@@ -24,6 +26,7 @@ namespace Triangulation
             }
             PtList = new List<Vector2>(PtListOpen);
             PtList.Add(PtListOpen[0]);
+            winding = Winding();
         }
 
         /// <summary>
@@ -46,7 +49,7 @@ namespace Triangulation
             Vector2 cur = PtListOpen[i % n];
             Vector2 next = PtListOpen[(i + 1) % n];
             float turn = (cur.x - prev.x) * (next.y - cur.y) - (cur.y - prev.y) * (next.x - cur.x);
-            return turn * Winding() > 0 ? PolygonVertexType.Convex : PolygonVertexType.Concave;
+            return turn * winding > 0 ? PolygonVertexType.Convex : PolygonVertexType.Concave;
         }
     }
 }
