@@ -6,7 +6,9 @@ public class Breakable : MonoBehaviour
 
 	void OnCollisionEnter2D(Collision2D collision)  
 	{
-		var impact = collision.rigidbody.mass * collision.relativeVelocity.magnitude;
+		// Against a collider with no body of its own, this object's body takes the impact.
+		var body = collision.rigidbody != null ? collision.rigidbody : collision.otherRigidbody;
+		var impact = body.mass * collision.relativeVelocity.magnitude;
 		if (impact >= breakForce) {
 			Debug.Log ("TODO: activate broken pieces");
 			gameObject.SetActive(false);

@@ -90,29 +90,31 @@ public class MobPart : MonoBehaviour
 
     private bool ReturnRotation()
     {
-        Vector3 dist = startRotation - transform.localRotation.eulerAngles;
+        Vector3 current = transform.localRotation.eulerAngles;
+        // The shorter way round, so 350 degrees returns to 0 by +10, not by -350.
+        Vector3 dist = new Vector3(Mathf.DeltaAngle(current.x, startRotation.x), Mathf.DeltaAngle(current.y, startRotation.y), Mathf.DeltaAngle(current.z, startRotation.z));
         Vector3 closeness = dist / maxRotateSpeed;
 
         bool rotWasClamped = false;
-        if(closeness.x > Time.deltaTime)
+        if(Mathf.Abs(closeness.x) > Time.deltaTime)
         {
-            closeness.x = Time.deltaTime;
+            closeness.x = Mathf.Sign(closeness.x) * Time.deltaTime;
             rotWasClamped = true;
         }
 
-        if(closeness.y > Time.deltaTime)
+        if(Mathf.Abs(closeness.y) > Time.deltaTime)
         {
-            closeness.y = Time.deltaTime;
+            closeness.y = Mathf.Sign(closeness.y) * Time.deltaTime;
             rotWasClamped = true;
         }
 
-        if(closeness.z > Time.deltaTime)
+        if(Mathf.Abs(closeness.z) > Time.deltaTime)
         {
-            closeness.z = Time.deltaTime;
+            closeness.z = Mathf.Sign(closeness.z) * Time.deltaTime;
             rotWasClamped = true;
         }
 
-        transform.localRotation = (rotWasClamped) ? Quaternion.Euler(transform.localRotation.eulerAngles + dist) : Quaternion.Euler(startRotation);
+        transform.localRotation = (rotWasClamped) ? Quaternion.Euler(current + closeness * maxRotateSpeed) : Quaternion.Euler(startRotation);
         return rotWasClamped;
     }
 

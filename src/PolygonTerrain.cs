@@ -226,7 +226,8 @@ public partial class PolygonTerrain : MonoBehaviour
             {
                 var v1 = WrapGet(points, i + 1) - WrapGet(points, i);
                 var v2 = WrapGet(points, i + 2) - WrapGet(points, i);
-                angle += Vector2.Angle(v1, v2);
+                // Signed, so that a clockwise path, the terrain's own winding, sums positive.
+                angle += Vector2.Angle(v1, v2) * Mathf.Sign(v2.x * v1.y - v2.y * v1.x);
             }
 
             if (angle < 0)
@@ -441,7 +442,7 @@ public partial class PolygonTerrain : MonoBehaviour
 
                         var delta = prevdelta + Vector2.Distance(start.Position, prev.Position);
 
-                        var scaleDelta = displacement.ScaleWidth ? (displacement.E > 0 ? displacement.S / displacement.E : 0) : displacement.S;
+                        var scaleDelta = displacement.ScaleWidth ? (Math.Abs(displacement.E) > float.Epsilon ? displacement.S / displacement.E : 0) : displacement.S;
                         var scaleFinal = displacement.ScaleWidth ? 1 : displacement.E;
 
                         if (Math.Abs(displacement.S) > float.Epsilon)

@@ -98,6 +98,7 @@ public class WaspController : EntityController {
     private void ExitRagdollMode() {
         Debug.Log("Exit Ragdoll");
         isRagdoll = false;
+        partsReturning.Clear();
         foreach (MobPart part in GetComponentsInChildren<MobPart>()) {
             part.ChangeMode(true);
             partsReturning.Add(part);

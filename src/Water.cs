@@ -118,6 +118,8 @@ public class Water : MonoBehaviour {
 	void MakeMesh () {
 		int edgecount = xpositions.Length;
 		
+		if(mesh != null)
+			DestroyImmediate(mesh);
 		mesh = new Mesh();
 		// Two vertices per column: the surface at the even index and the floor at the odd index.
 		Vector3[] vertices = new Vector3[2 * (edgecount + 1)];

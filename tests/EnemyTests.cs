@@ -82,6 +82,7 @@ public class EnemyTests : Play
 
         near.transform.localPosition = new Vector3(0.1f, 0, 0);
         far.transform.localPosition = new Vector3(0, -1, 0);
+        far.transform.localRotation = Quaternion.Euler(0, 0, -45);
         Frames(151);
         Assert.True(near.GetComponent<Rigidbody2D>() == null);
         Assert.False(near.GetComponent<Collider2D>().enabled);
@@ -89,8 +90,15 @@ public class EnemyTests : Play
         Assert.True(near.transform.localPosition == Vector3.zero);
         Assert.True(near.GetComponent<Collider2D>().enabled);
         Assert.InRange(far.transform.localPosition.y, -0.8f, -0.7f);
+        Assert.InRange(far.transform.localRotation.eulerAngles.z, 333f, 340f);
         Assert.False(wasp.GetComponent<Animator>().enabled);
-        Frames(40);
+
+        // A second break while a part is still on its way back: the Animator waits for that stun's parts only.
+        weak = new GameObject("WeakPoint", typeof(CircleCollider2D), typeof(WeakPoint)).GetComponent<WeakPoint>();
+        weak.transform.SetParent(wasp.transform);
+        weak.SendMessage("OnTriggerEnter2D", attacker.GetComponent<Collider2D>());
+        Assert.True(wasp.isRagdoll);
+        Frames(151 + 40);
         Assert.True(far.transform.localPosition == Vector3.zero);
         Assert.True(wasp.GetComponent<Animator>().enabled);
         Assert.False(wasp.isRagdoll);
@@ -106,6 +114,11 @@ public class EnemyTests : Play
         body.mass = 2;
         wall.SendMessage("OnCollisionEnter2D", new Collision2D { rigidbody = body, relativeVelocity = new Vector2(3, 4) });
         Assert.False(wall.activeSelf);
+
+        // Falling onto ground that has no body: its own body takes the impact.
+        var crate = new GameObject("Crate", typeof(Rigidbody2D), typeof(Breakable));
+        crate.SendMessage("OnCollisionEnter2D", new Collision2D { otherRigidbody = crate.GetComponent<Rigidbody2D>(), relativeVelocity = new Vector2(6, 8) });
+        Assert.False(crate.activeSelf);
     }
 
     [Fact]

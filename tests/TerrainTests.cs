@@ -67,6 +67,10 @@ public class TerrainTests : Play
             Assert.Equal(3, triangles.Count);
             Assert.Equal(6f, triangles.Sum(t => Area(t[0], t[1], t[2])), 3);
         }
+
+        // The best-shaped ear is the last vertex, whose third corner is the first point.
+        var first = Triangulation2D.Triangulate(new Polygon(new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(5, 1), new Vector2(6, 0) }))[0];
+        Assert.Equal(new[] { new Vector2(5, 1), new Vector2(6, 0), new Vector2(0, 0) }, first);
     }
 
     [Fact]
@@ -117,6 +121,9 @@ public class TerrainTests : Play
         Assert.Equal(0.1f, copy.Displacements[1].S);
 
         copy.Polygon.ImportFromCollider(terrain.GetComponent<PolygonCollider2D>());
+        Assert.Equal(path, copy.Polygon.Vertices.Select(v => v.Position));
+        copy.GetComponent<PolygonCollider2D>().SetPath(0, path.Reverse().ToArray());
+        copy.Polygon.ImportFromCollider(copy.GetComponent<PolygonCollider2D>());
         Assert.Equal(path, copy.Polygon.Vertices.Select(v => v.Position));
         copy.Polygon.ExportToCollider(copy.GetComponent<PolygonCollider2D>());
         Assert.Equal(path, copy.GetComponent<PolygonCollider2D>().GetPath(0));

@@ -60,7 +60,7 @@ namespace Triangulation {
                 for (int j = 0; j < poly.PtListOpen.Count; j++) {
                     // The flag marks a candidate as rejected because some other vertex lies inside
                     // or on its triangle.
-                    if (j != i && j != i+1 && j != i+2 && PointInTriangle(poly.PtList[j], a, b, c)) {
+                    if (j != i && j != i+1 && j != (i+2) % poly.PtListOpen.Count && PointInTriangle(poly.PtList[j], a, b, c)) {
                         earFound = true;
                         break;
                     }

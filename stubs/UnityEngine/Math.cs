@@ -301,6 +301,7 @@ namespace UnityEngine
         public const float Rad2Deg = (float)(180 / Math.PI);
 
         public static float Abs(float f) { return Math.Abs(f); }
+        public static float Sign(float f) { return f >= 0 ? 1 : -1; }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
         public static float Tan(float f) { return (float)Math.Tan(f); }
@@ -311,6 +312,13 @@ namespace UnityEngine
         public static float Max(params float[] values) { var m = values[0]; foreach (var v in values) m = Max(m, v); return m; }
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
         public static float Clamp01(float value) { return Clamp(value, 0, 1); }
+        public static float DeltaAngle(float current, float target)
+        {
+            var delta = (target - current) % 360;
+            if (delta > 180) delta -= 360;
+            else if (delta <= -180) delta += 360;
+            return delta;
+        }
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 

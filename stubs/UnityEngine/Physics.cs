@@ -89,6 +89,7 @@ namespace UnityEngine
     public class Collision2D
     {
         public Rigidbody2D rigidbody;
+        public Rigidbody2D otherRigidbody;
         public Vector2 relativeVelocity;
     }
 
