@@ -17,9 +17,7 @@ public class WeakPoint : MonoBehaviour {
 
 		if(otherRb != null) {
 			// Adds the speeds whatever their directions: 3 and 4 give 7.
-			float other_speed = selfVelocity + otherRb.velocity.magnitude;
-
-			float totalSpeed = other_speed;
+			float totalSpeed = selfVelocity + otherRb.velocity.magnitude;
 
 			EntityController e = other.GetComponentInParent<EntityController>();
 			if(e != null) totalSpeed += e.attackStrength;
