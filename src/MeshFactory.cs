@@ -138,14 +138,13 @@ internal class MeshFactory {
     }
 
     public Mesh ProduceMesh(string debugObjectName) {
-        Mesh sharedMesh = new Mesh {
+        Mesh mesh = new Mesh {
             name = "Generated Mesh",
             subMeshCount = indices.Length,
             vertices = vertices.ToArray(),
             uv = texCoords.ToArray(),
             colors = colors.ToArray()
         };
-        Mesh mesh = sharedMesh;
         // The vertex arrays are set above first because each submesh's indices must refer to
         // existing vertices.
         for (int i = 0; i < indices.Length; i++) {
