@@ -21,7 +21,7 @@ internal class MeshFactory {
     /// <summary>
     /// Parallel to vertices, texCoords and colors: the submesh each stored vertex was added for.
     /// </summary>
-    private readonly List<int> subMesheIds = new List<int>();
+    private readonly List<int> subMeshIds = new List<int>();
 
     public MeshFactory(int subMeshes, Transform t) {
         indices = new List<int>[subMeshes];
@@ -45,19 +45,19 @@ internal class MeshFactory {
     /// indices are global across submeshes.
     /// </summary>
     private int AddVertex(int subMesh, Vector3 pos, Vector2 tc, Color color) {
-        for (int i = 0; i < subMesheIds.Count; i++) {
-            if (subMesheIds[i] != subMesh) continue;
+        for (int i = 0; i < subMeshIds.Count; i++) {
+            if (subMeshIds[i] != subMesh) continue;
             if (vertices[i] != pos) continue;
             if (texCoords[i] != tc) continue;
             if (colors[i] != color) continue;
             return i;
         }
 
-        int index = subMesheIds.Count;
+        int index = subMeshIds.Count;
         vertices.Add(pos);
         texCoords.Add(tc);
         colors.Add(color);
-        subMesheIds.Add(subMesh);
+        subMeshIds.Add(subMesh);
         return index;
     }
 
