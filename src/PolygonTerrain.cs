@@ -234,16 +234,14 @@ public partial class PolygonTerrain : MonoBehaviour
             {
                 for (int i = 0; i < count; i++)
                 {
-                    var pos = points[i];
-                    InsertVertex(0, pos);
+                    InsertVertex(0, points[i]);
                 }
             }
             else
             {
                 for (int i = 0; i < count; i++)
                 {
-                    var tr = points[i];
-                    AppendVertex(tr);
+                    AppendVertex(points[i]);
                 }
             }
 
