@@ -54,8 +54,8 @@ public struct GamePadState
             GamePad.Utils.ApplyTriggerDeadZone(rawState.stateData.bRightTrigger, deadZone)
         );
 
-        this.buttonsPressed = (GamePadButtons)(buttons & (~oldState.Buttons));
-        this.buttonsReleased = (GamePadButtons)(oldState.Buttons & (~buttons));
+        this.buttonsPressed = buttons & (~oldState.Buttons);
+        this.buttonsReleased = oldState.Buttons & (~buttons);
 	}
 
 
