@@ -227,12 +227,11 @@ public class Water : MonoBehaviour {
 		// Spawn the splash effect
 		int index = Splash(xpos, velocity);
 		if(index < 0) return;
-		// Also serves as particle lifetime: |velocity| 1 gives 1.0 s, and the clone is destroyed
-		// 0.3 s later.
-		float force = 0.93f + Mathf.Abs(velocity) * 0.07f;
+		// Particle lifetime: |velocity| 1 gives 1.0 s, and the clone is destroyed 0.3 s later.
+		float lifetime = 0.93f + Mathf.Abs(velocity) * 0.07f;
 		splash.GetComponent<ParticleSystem>().startSpeed = 8f + 2*Mathf.Pow(Mathf.Abs(velocity), 0.5f);
 		splash.GetComponent<ParticleSystem>().startSpeed = 9f + 2*Mathf.Pow(Mathf.Abs(velocity), 0.5f);
-		splash.GetComponent<ParticleSystem>().startLifetime = force;
+		splash.GetComponent<ParticleSystem>().startLifetime = lifetime;
 		// Placed 0.35 below the struck column's surface at local z 5, then converted to world
 		// space.
 		Vector3 splashpos = transform.TransformPoint(new Vector3(xpositions[index], ypositions[index]-0.35f, 5));
@@ -245,7 +244,7 @@ public class Water : MonoBehaviour {
 			go = Instantiate(splash, splashpos, Quaternion.identity) as GameObject;
 		}
 
-		Destroy(go, force + 0.3f);
+		Destroy(go, lifetime + 0.3f);
 	}
 
 	public int Splash (float xpos, float velocity) {
