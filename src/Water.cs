@@ -110,9 +110,9 @@ public class Water : MonoBehaviour {
 		edgePoints[edgecount * 2] = edgePoints[0];
 		
 		// Set the new collider
-		PolygonCollider2D boxcollider = GetComponent<PolygonCollider2D>();
-		boxcollider.pathCount = 1;
-		boxcollider.SetPath(0, edgePoints);
+		PolygonCollider2D polygonCollider = GetComponent<PolygonCollider2D>();
+		polygonCollider.pathCount = 1;
+		polygonCollider.SetPath(0, edgePoints);
 	}
 	
 	void MakeMesh () {
