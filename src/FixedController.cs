@@ -12,10 +12,10 @@ public class FixedController : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
-		var r2d = GetComponent<Rigidbody> ();
-		r2d.AddTorque (0.0f, 0.0f, -horizontal * speedFactor * Time.deltaTime);
-		if (r2d.angularVelocity.magnitude > maxAngularSpeed) {
-			r2d.angularVelocity *= maxAngularSpeed / Mathf.Abs (r2d.angularVelocity.magnitude);
+		var body = GetComponent<Rigidbody> ();
+		body.AddTorque (0.0f, 0.0f, -horizontal * speedFactor * Time.deltaTime);
+		if (body.angularVelocity.magnitude > maxAngularSpeed) {
+			body.angularVelocity *= maxAngularSpeed / Mathf.Abs (body.angularVelocity.magnitude);
 		}
 	}
 }
