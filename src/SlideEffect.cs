@@ -3,8 +3,4 @@ using UnityEngine;
 public class SlideEffect : MonoBehaviour
 {
     public float Acceleration;
-
-    public SlideEffect()
-    {
-    }
 }
