@@ -118,15 +118,6 @@ public class MobPart : MonoBehaviour
         return rotWasClamped;
     }
 
-
-
-
-
-
-
-
-
-
     public void ChangeMode(bool stick, Vector2 velocity = new Vector2())
     {
         if(stickInPlace == stick)
@@ -153,6 +144,4 @@ public class MobPart : MonoBehaviour
             newBody.angularDrag = 0.1f;
         }
     }
-
-
 }
