@@ -1,3 +1,4 @@
+using Triangulation;
 using UnityEngine;
 
 public partial class PolygonTerrain
@@ -10,13 +11,13 @@ public partial class PolygonTerrain
     {
         var da = a2 - a1;
         var db = b2 - b1;
-        var denominator = da.x * db.y - da.y * db.x;
+        var denominator = Triangulation2D.CrossProduct(da, db);
         if (Mathf.Abs(denominator) < 1e-6f)
         {
             at = Vector2.zero;
             return false;
         }
-        var t = ((b1.x - a1.x) * db.y - (b1.y - a1.y) * db.x) / denominator;
+        var t = Triangulation2D.CrossProduct(b1 - a1, db) / denominator;
         at = a1 + da * t;
         return true;
     }

@@ -227,7 +227,7 @@ public partial class PolygonTerrain : MonoBehaviour
                 var v1 = WrapGet(points, i + 1) - WrapGet(points, i);
                 var v2 = WrapGet(points, i + 2) - WrapGet(points, i);
                 // Signed, so that a clockwise path, the terrain's own winding, sums positive.
-                angle += Vector2.Angle(v1, v2) * Mathf.Sign(v2.x * v1.y - v2.y * v1.x);
+                angle += Vector2.Angle(v1, v2) * Mathf.Sign(Triangulation2D.CrossProduct(v2, v1));
             }
 
             if (angle < 0)

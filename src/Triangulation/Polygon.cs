@@ -37,7 +37,7 @@ namespace Triangulation
             float sum = 0;
             for (int i = 0; i < PtListOpen.Count; i++)
             {
-                sum += PtList[i].x * PtList[i + 1].y - PtList[i + 1].x * PtList[i].y;
+                sum += Triangulation2D.CrossProduct(PtList[i], PtList[i + 1]);
             }
             return sum;
         }
@@ -48,7 +48,7 @@ namespace Triangulation
             Vector2 prev = PtListOpen[(i - 1 + n) % n];
             Vector2 cur = PtListOpen[i % n];
             Vector2 next = PtListOpen[(i + 1) % n];
-            float turn = (cur.x - prev.x) * (next.y - cur.y) - (cur.y - prev.y) * (next.x - cur.x);
+            float turn = Triangulation2D.CrossProduct(cur - prev, next - cur);
             return turn * winding > 0 ? PolygonVertexType.Convex : PolygonVertexType.Concave;
         }
     }

@@ -88,7 +88,7 @@ namespace Triangulation {
             return cp1*cp2 >= 0;
         }
 
-        private static float CrossProduct(Vector2 p1, Vector2 p2) {
+        internal static float CrossProduct(Vector2 p1, Vector2 p2) {
             return p1.x*p2.y - p1.y*p2.x;
         }
     }
